@@ -203,11 +203,15 @@ namespace Roleadmin
         }
 
         /// <summary>
-        /// Casts SelectedItem with no null check, and both the populate and select steps run for
-        /// the first selected user only.
+        /// Both the populate and select steps run for the first selected user only; a change that
+        /// leaves nothing selected, as a reload of the grid does, changes nothing.
         /// </summary>
         private void dgUsers_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (dgUsers.SelectedIndex < 0)
+            {
+                return;
+            }
             RefreshRolesForUser(((DataRowView)dgUsers.SelectedItem).Row["ORACLE_USER"].ToString());
             RefreshRolesForUserSelect(((DataRowView)dgUsers.SelectedItem).Row["ORACLE_USER"].ToString());
         }
@@ -408,11 +412,14 @@ namespace Roleadmin
         }
 
         /// <summary>
-        /// Casts SelectedItem with no null check, so a change that leaves nothing selected fails
-        /// the cast.
+        /// A change that leaves nothing selected, as a reload of the grid does, changes nothing.
         /// </summary>
         private void trvRoles_SelectedItemChanged(object sender, SelectionChangedEventArgs e)
         {
+            if (trvRoles.SelectedIndex < 0)
+            {
+                return;
+            }
             RefreshRoleUsers(((DataRowView)trvRoles.SelectedItem).Row["ROLE"].ToString());
             RefreshRoleUsersSelect(((DataRowView)trvRoles.SelectedItem).Row["ROLE"].ToString());
         }
