@@ -404,7 +404,11 @@ namespace Roleadmin
 
                 }
 
-                dgUsers.ScrollIntoView(dgUsers.SelectedItem);
+                // A user missing from 'All users' leaves its selection as it was, maybe empty.
+                if (dgUsers.SelectedItem != null)
+                {
+                    dgUsers.ScrollIntoView(dgUsers.SelectedItem);
+                }
                 // Focus goes back to this grid because the selection change in dgUsers may move
                 // it.
                 dgUsersForRole.Focus();
