@@ -94,9 +94,10 @@ namespace Roleadmin
                 if (l_connected)
                 {
                     Role_Admin l_roleadmin = new Role_Admin();
+                    l_connected = false;
 
-                    // If Connect throws, the message is shown but the login window still closes,
-                    // the admin window still opens, and the settings are still saved.
+                    // If Connect throws, the message is shown, the unshown admin window is closed
+                    // and the login window stays open for another try.
                     TryFinallyException_ShowMessage(() =>
                     {
                         // The schema name is fixed here and joined into every SQL text in
@@ -104,7 +105,13 @@ namespace Roleadmin
                         l_roleadmin.Connect(connectionPath,
                                             "RALLEREX_ROLE_ADMIN",
                                             tbUserName.Text + '@' + cbDatabase.Text);
+                        l_connected = true;
                     });
+                    if (!l_connected)
+                    {
+                        l_roleadmin.Close();
+                        return;
+                    }
                     this.Close();
                     l_roleadmin.Show();
                     // The untrimmed texts are saved and restored into the fields at the next
