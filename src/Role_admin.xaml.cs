@@ -82,7 +82,7 @@ namespace Roleadmin
                 using (ds = new DataSet())
                 {
                     da.Fill(ds, "ROLES_DETAILS");
-                    trvRoles.ItemsSource = ds.Tables["ROLES_DETAILS"].DefaultView;
+                    dgRoles.ItemsSource = ds.Tables["ROLES_DETAILS"].DefaultView;
                 }
             }
         }
@@ -266,13 +266,13 @@ namespace Roleadmin
                 MessageBox.Show("Please select a row from 'All users' grid to grant role.");
                 return;
             }
-            if (trvRoles.SelectedItem == null)
+            if (dgRoles.SelectedItem == null)
             {
                 MessageBox.Show("Please select a row from All roles grid to grant role.");
                 return;
             }
 
-            string l_role = ((DataRowView)trvRoles.SelectedItem).Row["ROLE"].ToString();
+            string l_role = ((DataRowView)dgRoles.SelectedItem).Row["ROLE"].ToString();
             string l_oracle_user = ((DataRowView)dgUsers.SelectedItem).Row["ORACLE_USER"].ToString();
            
             using (con = new OracleConnection(strCon))
@@ -340,7 +340,7 @@ namespace Roleadmin
                 MessageBox.Show("Please select a row from 'All users' grid to grant role.");
                 return;
             }
-            if (trvRoles.SelectedIndex < 0)
+            if (dgRoles.SelectedIndex < 0)
             {
                 MessageBox.Show("Please select a row from 'All roles' grid to grant role.");
                 return;
@@ -348,7 +348,7 @@ namespace Roleadmin
              string l_role = "";
              string l_oracle_user = ""; 
 
-            foreach(DataRowView row in trvRoles.SelectedItems)
+            foreach(DataRowView row in dgRoles.SelectedItems)
             {
                 foreach (DataRowView row2 in dgUsers.SelectedItems)
                 {
@@ -418,14 +418,14 @@ namespace Roleadmin
         /// <summary>
         /// A change that leaves nothing selected, as a reload of the grid does, changes nothing.
         /// </summary>
-        private void trvRoles_SelectedItemChanged(object sender, SelectionChangedEventArgs e)
+        private void dgRoles_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (trvRoles.SelectedIndex < 0)
+            if (dgRoles.SelectedIndex < 0)
             {
                 return;
             }
-            RefreshRoleUsers(((DataRowView)trvRoles.SelectedItem).Row["ROLE"].ToString());
-            RefreshRoleUsersSelect(((DataRowView)trvRoles.SelectedItem).Row["ROLE"].ToString());
+            RefreshRoleUsers(((DataRowView)dgRoles.SelectedItem).Row["ROLE"].ToString());
+            RefreshRoleUsersSelect(((DataRowView)dgRoles.SelectedItem).Row["ROLE"].ToString());
         }
 
         private void btnHelp_Click(object sender, RoutedEventArgs e)
