@@ -196,7 +196,7 @@ namespace Roleadmin
 
         #region Buttons & Selection
 
-        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        private void btnRefresh_Click(object sender, RoutedEventArgs e)
         {
             RefreshRoles();
             RefreshUsers();
