@@ -20,10 +20,9 @@ namespace Roleadmin
         }
 
         /// <summary>
-        /// Runs body and passes any exception to exceptionhandler instead of rethrowing it; no
-        /// finally block runs despite the name.
+        /// Runs body and passes any exception to exceptionhandler instead of rethrowing it.
         /// </summary>
-        public static void TryFinallyException(Action body, Action<Exception> exceptionhandler)
+        public static void TryCatchException(Action body, Action<Exception> exceptionhandler)
         {
             try
             {
@@ -39,9 +38,9 @@ namespace Roleadmin
         /// Shows the message and stack trace of any exception from body, then returns normally so
         /// the caller continues.
         /// </summary>
-        public static void TryFinallyException_ShowMessage(Action body)
+        public static void TryCatchException_ShowMessage(Action body)
         {
-            TryFinallyException(body, e => { MessageBox.Show(e.Message + "\n" + e.StackTrace); });
+            TryCatchException(body, e => { MessageBox.Show(e.Message + "\n" + e.StackTrace); });
         }
 
 
@@ -72,7 +71,7 @@ namespace Roleadmin
             {
                 OracleConnection connection;
 
-                TryFinallyException_ShowMessage(() =>
+                TryCatchException_ShowMessage(() =>
                 {
                     // This connection only proves the credentials work; it is disposed right away
                     // and each later query opens its own.
@@ -98,7 +97,7 @@ namespace Roleadmin
 
                     // If Connect throws, the message is shown, the unshown admin window is closed
                     // and the login window stays open for another try.
-                    TryFinallyException_ShowMessage(() =>
+                    TryCatchException_ShowMessage(() =>
                     {
                         // The schema name is fixed here and joined into every SQL text in
                         // Role_Admin; the user and database form the status bar text.
