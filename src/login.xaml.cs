@@ -59,9 +59,9 @@ namespace Roleadmin
             l_builder.UserID = tbUserName.Text.Trim();
             l_builder.Password = pbPassword.Password;
             // With PersistSecurityInfo false, the password is dropped from the ConnectionString of
-            // an open connection, but connectionPath still holds it.
+            // an open connection, but connectionString still holds it.
             l_builder.PersistSecurityInfo = false;
-            string connectionPath = l_builder.ConnectionString;
+            string connectionString = l_builder.ConnectionString;
 
             bool l_connected = false;
 
@@ -75,7 +75,7 @@ namespace Roleadmin
                 {
                     // This connection only proves the credentials work; it is disposed right away
                     // and each later query opens its own.
-                    using (connection = new OracleConnection(connectionPath))
+                    using (connection = new OracleConnection(connectionString))
                     {
                         if (connection.State == ConnectionState.Closed)
                         {
@@ -101,7 +101,7 @@ namespace Roleadmin
                     {
                         // The schema name is fixed here and joined into every SQL text in
                         // Role_Admin; the user and database form the status bar text.
-                        l_roleadmin.Connect(connectionPath,
+                        l_roleadmin.Connect(connectionString,
                                             "RALLEREX_ROLE_ADMIN",
                                             tbUserName.Text + '@' + cbDatabase.Text);
                         l_connected = true;
